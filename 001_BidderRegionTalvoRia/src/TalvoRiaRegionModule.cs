@@ -8,6 +8,7 @@ using Core.Model.Reader;
 using Core.Prism;
 using Core.Services;
 using Core.UI.Nav;
+using Core.UI.Pdf;
 using Core.Utils;
 using Prism.Commands;
 using Prism.Events;
@@ -460,6 +461,13 @@ namespace BidderRegion.TalvoRia
             return true;
         }
         bool cancle = false;
+
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            RegionCofigLocator.Current = new TalvoRiaRegion();
+            containerRegistry.RegisterSingleton<BaseBidApi, WanbaoBidApiClient>("WanbaoBidApiClient");
+            containerRegistry.RegisterForNavigation<Views.LoginView>();
+        }
 
         private bool CanNewSln()
         {

@@ -1,8 +1,8 @@
-using BidderMaker.Core.Command;
-using BidderMaker.Core.Model;
-using BidderMaker.Core.UI.Pdf;
-using BidderMaker.Core.Utils;
-using BidderMaker.Core.Services;
+using Core.Command;
+using Core.Model;
+using Core.UI.Pdf;
+using Core.Utils;
+using Core.Services;
 using log4net;
 using Microsoft.Win32;
 using Prism.Commands;
@@ -215,7 +215,7 @@ namespace BidderMaker.ViewModels
 
         void OpenTmpHandler(object sender)
         {
-            Process.Start(_slnService.CurrentSln.WorkDir);
+            Process.Start(new ProcessStartInfo(_slnService.CurrentSln.WorkDir) { UseShellExecute = true });
         }
 
         public RelayCommand OpenTmpCommand => new RelayCommand(OpenTmpHandler);

@@ -5,11 +5,11 @@ using Prism.Mvvm;
 using System;
 using System.ComponentModel;
 using System.IO;
-using BidderMaker.Core.Command;
-using BidderMaker.Core.Events;
-using BidderMaker.Core.Model;
-using BidderMaker.Core.Services;
-using BidderMaker.Core.Utils;
+using Core.Command;
+using Core.Events;
+using Core.Model;
+using Core.Services;
+using Core.Utils;
 using System.Diagnostics;
 
 namespace BidderMaker.ViewModels
@@ -61,7 +61,7 @@ namespace BidderMaker.ViewModels
         void UpgradeEventReceived(string obj)
         {
 
-            var matched = UrlUtil.IsUrlMatching(obj,  "update://", "ShowUpdateInfo");
+            var matched = UrlUtil.IsUrlMatching(obj,  "update://", "GetUpdateInfoSucessed");
             if (matched)
             {
                 var queryMap = UrlUtil.ParseQueryString(obj);
@@ -71,6 +71,8 @@ namespace BidderMaker.ViewModels
                 updateUrl = queryMap["updateUrl"];
                 updateAt = queryMap["updateAt"];
                 forcedStatus = !queryMap["forcedStatus"].Equals("0");
+                if (version != SlnService.Version)
+                    _slnService.FullWindow("UpdateDownloadView", true);
             }
         }
 

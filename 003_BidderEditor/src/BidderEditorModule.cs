@@ -1,6 +1,9 @@
+using Core.Command;
 using Core.Model;
 using Core.Prism;
+using Core.Services;
 using Core.UI.Nav;
+using Prism.Commands;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
@@ -37,6 +40,10 @@ namespace BidderEditor
             itemMenu.Items.Add(new ItemMenu(_containerProvider, "生成加密标书", "BidderEncryptionView",() => hasError("BidderEncryptionView")));
 
             regionManager.RegisterViewWithRegion("SignRegion", typeof(BidderEditor.Views.SignView));
+
+            var slnService = containerProvider.Resolve<SlnService>();
+            containerProvider.Resolve<IApplicationCommands>().UpdateInfoCommand.RegisterCommand(
+                new DelegateCommand<string>(_ => slnService.FullWindow(nameof(UpdateInfoView), true)));
         }
 
         /// <summary>
@@ -162,6 +169,7 @@ namespace BidderEditor
             // navigation keys.
             containerRegistry.RegisterForNavigation<BidderEditor.Views.BidderDecryptView>(nameof(BidderDecryptView));
             containerRegistry.RegisterForNavigation<BidderEditor.Views.ProjectListView>(nameof(ProjectListView));
+            containerRegistry.RegisterForNavigation<BidderEditor.Views.UpdateInfoView>();
         }
 
         

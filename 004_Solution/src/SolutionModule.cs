@@ -10,14 +10,11 @@ using System.Windows.Input;
 
 using Core;
 using Core.Command;
-using Core.Enums;
 using Core.Events;
 using Core.Model;
-using Core.Popups;
 using Core.Prism;
 using Core.Services;
 using Core.UI.Nav;
-using Core.UI.Toast;
 using Core.Utils;
 
 using Microsoft.Win32;

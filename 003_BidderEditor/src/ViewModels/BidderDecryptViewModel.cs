@@ -143,7 +143,7 @@ namespace BidderEditor.ViewModels
                 return;
             }
 
-            Process.Start(target);
+            Process.Start(new ProcessStartInfo(target) { UseShellExecute = true });
         }
 
         public RelayCommand OpLookCommand => new RelayCommand(FileOpLookHandler);

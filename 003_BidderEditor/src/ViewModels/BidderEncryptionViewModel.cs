@@ -8,7 +8,6 @@ using Core.Services;
 using Core.Utils;
 using Core.Utils.Crypto;
 using Core.ViewModel;
-using Core.Views;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Events;

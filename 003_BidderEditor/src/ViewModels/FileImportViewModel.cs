@@ -1,11 +1,9 @@
 using Core;
 using BidderEditor.Views;
-using Core.Commands;
 using Core.Command;
 using Core.Common;
 using Core.Events;
 using Core.Model;
-using Core.ModelProvider;
 using Core.Services;
 using Core.UI;
 using Core.UI.Nav;

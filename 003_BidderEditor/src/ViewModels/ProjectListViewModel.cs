@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Core.Command;
-using Core.Commands;
 using Core.Events;
 using Core.Model;
 using Core.Services;

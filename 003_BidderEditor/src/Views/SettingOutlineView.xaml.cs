@@ -17,6 +17,7 @@ namespace BidderEditor.Views
         public SettingOutlineView()
         {
             InitializeComponent();
+            pdfBrowser.Child = (DataContext as SettingOutlineViewModel)?.Browser;
             // Selecting the first item on load triggers the handler that opens its file.
             Loaded += (s, o) =>
             {

@@ -1,7 +1,4 @@
 using Selbero;
-using Selbero.Secret.CSharp;
-using Selbero.Secret.CSharp.Model;
-using Selbero.Signature.CSharp.Utils.CaShareHttpClient;
 using Core;
 using Core.Command;
 using Core.Events;

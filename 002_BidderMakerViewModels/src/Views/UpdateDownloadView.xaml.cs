@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace BidderMaker.Views
+{
+    public partial class UpdateDownloadView : UserControl
+    {
+        public UpdateDownloadView()
+        {
+            InitializeComponent();
+        }
+    }
+}

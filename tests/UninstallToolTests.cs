@@ -1,0 +1,66 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Runs the built UninstallTool under Mono against a registry folder of its own.</summary>
+    public class UninstallToolTests
+    {
+        static string RunTool(string registryPath)
+        {
+            var exe = Directory.GetFiles(Path.Combine(TestPaths.RepoRoot, "006_UninstallTool", "bin"), "UninstallTool.exe", SearchOption.AllDirectories)
+                .OrderByDescending(File.GetLastWriteTimeUtc).First();
+            var info = new ProcessStartInfo("xvfb-run", $"-a mono \"{exe}\"") { RedirectStandardOutput = true, UseShellExecute = false };
+            info.Environment["MONO_REGISTRY_PATH"] = registryPath;
+            using var process = Process.Start(info);
+            var output = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(60000));
+            return output;
+        }
+
+        static string MakeEntry(string dir, string name, string displayName, string uninstallString)
+        {
+            var key = Path.Combine(dir, "reg", "LocalMachine", "software", "microsoft", "windows", "currentversion", "uninstall", name);
+            Directory.CreateDirectory(key);
+            File.WriteAllText(Path.Combine(key, "values.xml"),
+                $"<values><value name=\"DisplayName\" type=\"string\">{displayName}</value><value name=\"UninstallString\" type=\"string\">{uninstallString}</value></values>");
+            return Path.Combine(dir, "reg");
+        }
+
+        [Fact]
+        public void StartsTheSealUninstallerAndEndsItAfterThreeSeconds()
+        {
+            var dir = TestPaths.NewTempDir();
+            var pidFile = Path.Combine(dir, "pid");
+            var script = Path.Combine(dir, "uninstall.sh");
+            File.WriteAllText(script, $"#!/bin/sh\necho $$ > {pidFile}\nsleep 30\n");
+            File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            var registry = MakeEntry(dir, "aip", "AIP电子印章系统", script);
+            MakeEntry(dir, "other", "AIP电子印章系统 旧版", "/bin/false");
+
+            RunTool(registry);
+
+            var pid = int.Parse(File.ReadAllText(pidFile).Trim());
+            Assert.Throws<ArgumentException>(() => Process.GetProcessById(pid));
+        }
+
+        [Fact]
+        public void DoesNothingWithoutTheEntryOrForAnMsiEntry()
+        {
+            var dir = TestPaths.NewTempDir();
+            var marker = Path.Combine(dir, "ran");
+            var script = Path.Combine(dir, "uninstall.sh");
+            File.WriteAllText(script, $"#!/bin/sh\ntouch {marker}\n");
+            File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            var registry = MakeEntry(dir, "other", "Another Product", script);
+            MakeEntry(dir, "msi", "AIP电子印章系统", "MsiExec.exe /X{0000}");
+
+            RunTool(registry);
+
+            Assert.False(File.Exists(marker));
+        }
+    }
+}
