@@ -39,7 +39,7 @@ namespace BidderEditor
             config.Menus.Add(itemMenu);
             itemMenu.Items.Add(new ItemMenu(_containerProvider, "生成加密标书", "BidderEncryptionView",() => hasError("BidderEncryptionView")));
 
-            regionManager.RegisterViewWithRegion("SignRegion", typeof(BidderEditor.Views.SignView));
+            regionManager.RegisterViewWithRegion("SignRegion", nameof(BidderEditor.Views.SignView));
 
             var slnService = containerProvider.Resolve<SlnService>();
             containerProvider.Resolve<IApplicationCommands>().UpdateInfoCommand.RegisterCommand(
@@ -170,6 +170,7 @@ namespace BidderEditor
             containerRegistry.RegisterForNavigation<BidderEditor.Views.BidderDecryptView>(nameof(BidderDecryptView));
             containerRegistry.RegisterForNavigation<BidderEditor.Views.ProjectListView>(nameof(ProjectListView));
             containerRegistry.RegisterForNavigation<BidderEditor.Views.UpdateInfoView>();
+            containerRegistry.RegisterForNavigation<BidderEditor.Views.SignView>();
         }
 
         

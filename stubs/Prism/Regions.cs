@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using Prism.Common;
@@ -47,9 +48,11 @@ namespace Prism.Regions
     {
         IRegionCollection Regions { get; }
         IRegionManager RegisterViewWithRegion(string regionName, Type viewType);
+        IRegionManager RegisterViewWithRegion(string regionName, string viewName);
         void RequestNavigate(string regionName, string source);
     }
 
+    /// <summary>WPF work stays in the host's methods, so a region without a host runs where WPF can't load.</summary>
     public class Region : IRegion
     {
         readonly List<object> _views = new List<object>();
@@ -58,10 +61,13 @@ namespace Prism.Regions
 
         public string Name { get; }
 
-        public ContentControl Host { get; private set; }
+        public object Host { get; private set; }
 
-        public void Attach(ContentControl host)
+        public IReadOnlyList<object> Views => _views;
+
+        public void Attach(object host)
         {
+            _views.Clear();
             Host = host;
             Show();
         }
@@ -69,8 +75,7 @@ namespace Prism.Regions
         public void Add(object view)
         {
             _views.Add(view);
-            if (view is DependencyObject d && Host != null)
-                RegionContext.GetObservableContext(d).Value = RegionManager.GetRegionContext(Host);
+            if (Host != null) PassHostContext(view);
             Show();
         }
 
@@ -82,22 +87,31 @@ namespace Prism.Regions
 
         internal void ContextChanged(object context)
         {
-            foreach (var view in _views)
-                if (view is DependencyObject d)
-                    RegionContext.GetObservableContext(d).Value = context;
+            foreach (var view in _views) PassContext(view, context);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void PassHostContext(object view) => PassContext(view, RegionManager.GetRegionContext((DependencyObject)Host));
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void PassContext(object view, object context)
+        {
+            if (view is DependencyObject d) RegionContext.GetObservableContext(d).Value = context;
         }
 
         void Show()
         {
-            if (Host != null)
-                Host.Content = _views.Count > 0 ? _views[_views.Count - 1] : null;
+            if (Host != null) ShowOnHost();
         }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void ShowOnHost() => ((ContentControl)Host).Content = _views.Count > 0 ? _views[_views.Count - 1] : null;
     }
 
     public class RegionManager : IRegionManager, IRegionCollection
     {
         readonly Dictionary<string, Region> _regions = new Dictionary<string, Region>();
-        readonly Dictionary<string, List<Type>> _registered = new Dictionary<string, List<Type>>();
+        readonly Dictionary<string, List<Func<object>>> _registered = new Dictionary<string, List<Func<object>>>();
         readonly IContainerProvider _container;
 
         public RegionManager(IContainerProvider container) => _container = container;
@@ -115,32 +129,41 @@ namespace Prism.Regions
             return region;
         }
 
-        public IRegionManager RegisterViewWithRegion(string regionName, Type viewType)
+        public IRegionManager RegisterViewWithRegion(string regionName, Type viewType) => Register(regionName, () => _container.Resolve(viewType));
+
+        /// <summary>The view is the one registered for navigation under viewName.</summary>
+        public IRegionManager RegisterViewWithRegion(string regionName, string viewName) => Register(regionName, () => _container.Resolve(typeof(object), viewName));
+
+        IRegionManager Register(string regionName, Func<object> create)
         {
             if (!_registered.TryGetValue(regionName, out var list))
-                _registered[regionName] = list = new List<Type>();
-            list.Add(viewType);
+                _registered[regionName] = list = new List<Func<object>>();
+            list.Add(create);
             if (Get(regionName).Host != null)
-                Get(regionName).Add(_container.Resolve(viewType));
+                Get(regionName).Add(create());
             return this;
         }
 
-        /// <summary>source is "ViewName" or "ViewName?query"; the view comes from its navigation registration.</summary>
+        /// <summary>
+        /// source is "ViewName" or "ViewName?query"; the view comes from its navigation
+        /// registration. An unknown name fails quietly, as Prism's navigation does.
+        /// </summary>
         public void RequestNavigate(string regionName, string source)
         {
             var name = source.Split('?')[0];
+            if (!((IContainerRegistry)_container).IsRegistered(typeof(object), name)) return;
             var region = Get(regionName);
             region.RemoveAll();
             region.Add(_container.Resolve(typeof(object), name));
         }
 
-        void Attach(string name, ContentControl host)
+        void Attach(string name, object host)
         {
             var region = Get(name);
             region.Attach(host);
             if (_registered.TryGetValue(name, out var list))
-                foreach (var type in list)
-                    region.Add(_container.Resolve(type));
+                foreach (var create in list)
+                    region.Add(create());
         }
 
         static RegionManager Current => ContainerLocator.Container?.Resolve<IRegionManager>() as RegionManager;
