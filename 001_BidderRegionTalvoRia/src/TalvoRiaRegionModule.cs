@@ -170,6 +170,7 @@ namespace BidderRegion.TalvoRia
                 var model = _containerProvider.Resolve<GReaderModel>();
 
                 model.SectionId = dict["sectionId"];
+                model.Current = null;
                 foreach (var item in model.标段列表)
                 {
                     if (item.ID.Equals(model.SectionId))
@@ -286,15 +287,7 @@ namespace BidderRegion.TalvoRia
                             }
                             else
                             {
-                                Application.Current.Dispatcher.Invoke(delegate
-                                {
-                                    var searvice = _containerProvider.Resolve<SlnService>();
-                                    searvice.Warning(() =>
-                                    {
-                                        System.Environment.Exit(0);
-                                    }, $"{item.bidderName}  标书文件校验不通过，请确认后重新下载！", "系统提示", "知道了", null);
-                                });
-
+                                WarnCheckFailed(item);
                             }
                             return;
                         }
@@ -343,15 +336,7 @@ namespace BidderRegion.TalvoRia
                                 }
                                 else
                                 {
-                                    Application.Current.Dispatcher.Invoke(delegate
-                                    {
-                                        var searvice = _containerProvider.Resolve<SlnService>();
-                                        searvice.Warning(() =>
-                                        {
-                                            System.Environment.Exit(0);
-                                        }, $"{item.bidderName}  标书文件校验不通过，请确认后重新下载！", "系统提示", "知道了", null);
-                                    });
-
+                                    WarnCheckFailed(item);
                                 }                                
                                 return;
                             }
@@ -397,6 +382,19 @@ namespace BidderRegion.TalvoRia
                     _ea.GetEvent<DataEvent>().Publish($"data://GetBidderInfoFinish");
                 }
             }
+        }
+
+        /// <summary>A bidder's file failed its check three times: the user is told, and the program ends.</summary>
+        private void WarnCheckFailed(ReaderItem item)
+        {
+            Application.Current.Dispatcher.Invoke(delegate
+            {
+                var searvice = _containerProvider.Resolve<SlnService>();
+                searvice.Warning(() =>
+                {
+                    System.Environment.Exit(0);
+                }, $"{item.bidderName}  标书文件校验不通过，请确认后重新下载！", "系统提示", "知道了", null);
+            });
         }
 
         private bool ParsingProInfo(XmlDocument xmlDoc, ReaderItem readerItem, string unTarPath)

@@ -17,6 +17,7 @@ namespace Core.Utils
         {
             Task.Run(async () =>
             {
+                string size;
                 try
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
@@ -37,13 +38,15 @@ namespace Core.Utils
                             callback(Math.Min(progress, 99), FileUtil.GetFileSize(total > 0 ? total : done), false, sender);
                         }
                     }
-                    callback(100, FileUtil.GetFileSize(new FileInfo(path).Length), true, sender);
+                    size = FileUtil.GetFileSize(new FileInfo(path).Length);
                 }
                 catch (Exception ex)
                 {
                     Log.Error("下载失败：" + url, ex);
                     callback(-1, "", true, sender);
+                    return;
                 }
+                callback(100, size, true, sender);
             });
         }
     }
