@@ -175,7 +175,7 @@ namespace PlatformServer
                 var enveloped = EnvelopedData.GetInstance(info.Content);
                 var recipient = KeyTransRecipientInfo.GetInstance(RecipientInfo.GetInstance(enveloped.RecipientInfos[0]).Info);
                 var rid = recipient.RecipientIdentifier.ID;
-                var ski = rid is Asn1TaggedObject tagged ? Asn1OctetString.GetInstance(tagged, false).GetOctets() : null;
+                var ski = (rid as Asn1OctetString)?.GetOctets();
                 if (ski == null || !Arrays.AreEqual(ski, cert.Ski))
                     return new { tid, encryptedKeyDataEnvelopeId = id, decryptStatus = "-2", decryptStatusInfo = "数字信封不是为该证书制作的", decryptedKey = "" };
                 var parts = Asn1Sequence.GetInstance(recipient.EncryptedKey.GetOctets());
