@@ -23,12 +23,12 @@ namespace Core.Utils
             Retry(retry, () => Directory.CreateDirectory(path));
         }
 
-        /// <summary>Copies src over dst, making dst's folder.</summary>
-        public static void FileCopy(string src, string dst)
+        /// <summary>Copies src over dst, making dst's folder, trying up to retry times while dst is in use.</summary>
+        public static void FileCopy(string src, string dst, int retry = 1)
         {
             var dir = Path.GetDirectoryName(dst);
             if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
-            File.Copy(src, dst, true);
+            Retry(retry, () => File.Copy(src, dst, true));
         }
 
         /// <summary>Formats a byte count, e.g. 52428800 → "50.00 MB".</summary>

@@ -52,7 +52,7 @@ namespace BidderEditor.ViewModels
             // Saves of other paths are ignored.
             if (UrlUtil.IsUrlMatching(obj, "security://", "PdfSaved"))
             {
-                string filepath = Path.Combine(_slnService.CurrentSln.WorkDir, SelectedItem.文件路径 ?? "");
+                string filepath = Path.Combine(_slnService.CurrentSln.WorkDir, SelectedItem?.文件路径 ?? "");
                 string targetPath = parameters["path"];
                 if(filepath.Equals(targetPath))
                 {

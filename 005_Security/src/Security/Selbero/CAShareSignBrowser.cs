@@ -29,7 +29,9 @@ namespace Security.Selbero
     {
         readonly IContainerProvider _containerProvider;
         readonly ConcurrentDictionary<string, string> _awaiting = new ConcurrentDictionary<string, string>();
-        HttpListener _listener;
+        static readonly object ListenerLock = new object();
+        static HttpListener _listener;
+        static CAShareSignBrowser _receiver;
         object _view;
         string _currentFile;
 
@@ -141,16 +143,19 @@ namespace Security.Selbero
                 }
                 catch (Exception ex)
                 {
+                    // The client's launcher is not registered here; the client may be running already.
                     Log.Error("启动签章客户端失败", ex);
-                    _containerProvider.Resolve<SlnService>().Warning(() => { }, "签章客户端未能启动，请确认已安装。", "系统提示");
+                    await Services.WebSocket(request);
                 }
             });
         }
 
+        /// <summary>One listener for the process; the callback goes to the browser that sent the last request.</summary>
         void StartCallbackListener()
         {
-            lock (_awaiting)
+            lock (ListenerLock)
             {
+                _receiver = this;
                 if (_listener != null) return;
                 _listener = new HttpListener();
                 _listener.Prefixes.Add(CallbackUrl);
@@ -167,7 +172,7 @@ namespace Security.Selbero
                     context.Response.Close();
                     try
                     {
-                        Received(JsonConvert.DeserializeObject<CallbackRequest>(body));
+                        _receiver.Received(JsonConvert.DeserializeObject<CallbackRequest>(body));
                     }
                     catch (Exception ex)
                     {
@@ -188,7 +193,7 @@ namespace Security.Selbero
                 var signed = Path.Combine(savePath, document.SignatureFileName);
                 if (!File.Exists(signed)) signed += ".pdf";
                 if (!File.Exists(signed)) continue;
-                File.Copy(signed, original, true);
+                FileUtil.FileCopy(signed, original, 10);
                 if (DispatcherUtil.WpfPresent && _view != null && original == _currentFile) Show(original);
                 ea.GetEvent<SecurityEvent>().Publish($"security://PdfSaved?path={original}");
             }
