@@ -30,15 +30,20 @@ namespace Tests
             return Path.Combine(dir, "reg");
         }
 
+        static string Script(string dir, string body)
+        {
+            var script = Path.Combine(dir, "uninstall.sh");
+            File.WriteAllText(script, "#!/bin/sh\n" + body);
+            File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            return script;
+        }
+
         [Fact]
         public void StartsTheSealUninstallerAndEndsItAfterThreeSeconds()
         {
             var dir = TestPaths.NewTempDir();
             var pidFile = Path.Combine(dir, "pid");
-            var script = Path.Combine(dir, "uninstall.sh");
-            File.WriteAllText(script, $"#!/bin/sh\necho $$ > {pidFile}\nsleep 30\n");
-            File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-            var registry = MakeEntry(dir, "aip", "AIP电子印章系统", script);
+            var registry = MakeEntry(dir, "aip", "AIP电子印章系统", Script(dir, $"echo $$ > {pidFile}\nsleep 30\n"));
             MakeEntry(dir, "other", "AIP电子印章系统 旧版", "/bin/false");
 
             RunTool(registry);
@@ -52,10 +57,7 @@ namespace Tests
         {
             var dir = TestPaths.NewTempDir();
             var marker = Path.Combine(dir, "ran");
-            var script = Path.Combine(dir, "uninstall.sh");
-            File.WriteAllText(script, $"#!/bin/sh\ntouch {marker}\n");
-            File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-            var registry = MakeEntry(dir, "other", "Another Product", script);
+            var registry = MakeEntry(dir, "other", "Another Product", Script(dir, $"touch {marker}\n"));
             MakeEntry(dir, "msi", "AIP电子印章系统", "MsiExec.exe /X{0000}");
 
             RunTool(registry);
