@@ -34,7 +34,7 @@ namespace Core.Prism
                 {
                     assembly = Assembly.LoadFrom(dll);
                 }
-                catch (BadImageFormatException)
+                catch (Exception e) when (e is BadImageFormatException || e is FileLoadException)
                 {
                     continue;
                 }
