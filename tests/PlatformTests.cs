@@ -66,7 +66,7 @@ namespace Tests
 
             // SolutionModule asks for the detail once its WPF menu refresh has run, which can't here.
             Publish<DataEvent>(c, "data://GetSectionDetail?sectionId=S2026001");
-            for (var i = 0; i < 100 && model.文件组成.Count == 0; i++) Thread.Sleep(50);
+            for (var i = 0; i < 100 && model.ToubuaohanFileSize == 0; i++) Thread.Sleep(50);
             Assert.Equal("示例道路改造工程", model.项目信息.项目名称);
             Assert.Equal(1, model.项目信息.NeedEncrypt);
             Assert.Equal("示例道路改造工程施工一标段", model.标段信息.标段名称);

@@ -70,8 +70,7 @@ namespace Tests
             Assert.True(vm.OpenFile(PathOf(sln, part)));
 
             Services.WebSocket(browser.BuildRequest(new[] { PathOf(sln, part) })).Wait();
-            WaitFor(() => part.签章状态 == "已签章");
-            Assert.Equal(1, part.签章数量);
+            WaitFor(() => part.签章状态 == "已签章" && part.签章数量 == 1);
             Assert.True(Itext5Util.IsSignature(PathOf(sln, part)));
 
             c.Resolve<IEventAggregator>().GetEvent<SecurityEvent>().Publish($"security://PdfSaved?path={PathOf(sln, model.文件组成[1])}");
