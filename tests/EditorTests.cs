@@ -157,7 +157,9 @@ namespace Tests
             PdfUtil.AddBookMark(pdf, "评分点", "资质", 3);
             PdfUtil.RemoveBookMark(pdf, "评分点", 2);
             PdfUtil.AddBookMark(pdf, "评分点", "方案", 2);
-            Assert.Equal(new[] { ("资质", 3), ("方案", 2) }, PdfUtil.GetBookMarks(pdf, "评分点"));
+            using var reader = new iTextSharp.text.pdf.PdfReader(pdf);
+            var points = (IList<System.util.INullValueDictionary<string, object>>)iTextSharp.text.pdf.SimpleBookmark.GetBookmark(reader).Single(b => Equals(b["Title"], "评分点"))["Kids"];
+            Assert.Equal(new[] { "资质 3 Fit", "方案 2 Fit" }, points.Select(b => $"{b["Title"]} {b["Page"]}"));
         }
 
         [Fact]

@@ -83,16 +83,6 @@ namespace Core.Utils
             });
         }
 
-        /// <summary>The pages of the bookmarks under parent.</summary>
-        public static List<(string Title, int Page)> GetBookMarks(string file, string parent)
-        {
-            using var reader = new PdfReader(file);
-            var node = (SimpleBookmark.GetBookmark(reader) ?? new List<INullValueDictionary<string, object>>()).FirstOrDefault(o => Equals(o["Title"], parent));
-            if (node == null || !node.TryGetValue("Kids", out var kids) || !(kids is IList<INullValueDictionary<string, object>> list))
-                return new List<(string, int)>();
-            return list.Select(k => ((string)k["Title"], PageOf(k))).ToList();
-        }
-
         static int PageOf(INullValueDictionary<string, object> bookmark)
             => bookmark.TryGetValue("Page", out var page) ? ((string)page).Split(' ')[0].ToSafeInt() : 0;
 

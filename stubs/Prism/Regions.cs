@@ -41,7 +41,6 @@ namespace Prism.Regions
     public interface IRegionCollection
     {
         IRegion this[string regionName] { get; }
-        bool ContainsRegionWithName(string regionName);
     }
 
     public interface IRegionManager
@@ -62,8 +61,6 @@ namespace Prism.Regions
         public string Name { get; }
 
         public object Host { get; private set; }
-
-        public IReadOnlyList<object> Views => _views;
 
         public void Attach(object host)
         {
@@ -119,8 +116,6 @@ namespace Prism.Regions
         public IRegionCollection Regions => this;
 
         public IRegion this[string regionName] => Get(regionName);
-
-        public bool ContainsRegionWithName(string regionName) => _regions.ContainsKey(regionName);
 
         Region Get(string name)
         {
