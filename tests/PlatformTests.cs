@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using BidderApi.Wanbao.Client;
+using BidderEditor;
 using BidderEditor.ViewModels;
 using BidderMaker.ViewModels;
 using BidderRegion.TalvoRia;
@@ -64,9 +65,23 @@ namespace Tests
             Assert.Equal("data://CreateSln?sectionId=S2026001", PlatformStandIn.Wait(create));
             Assert.True(sln.CurrentSln.IsLoaded && Directory.Exists(sln.CurrentSln.WorkDir));
 
-            // SolutionModule asks for the detail once its WPF menu refresh has run, which can't here.
+            // SolutionModule asks for the detail once its WPF menu refresh has run, which can't here:
+            // the refresh is run by hand, after a project that needed no encryption.
+            new BidderEditorModule().OnInitialized(c);
+            var menus = c.Resolve<GConfig>().Menus;
+            model.项目信息.NeedEncrypt = 0;
+            new SolutionModule().updateMenus(menus);
+            var baseInfo = c.Resolve<BaseInfoViewModel>();
+            var changed = new System.Collections.Generic.List<string>();
+            baseInfo.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            var detail = PlatformStandIn.Next<DataEvent>(c, "data://GetSectionDetailSucessed");
             Publish<DataEvent>(c, "data://GetSectionDetail?sectionId=S2026001");
-            for (var i = 0; i < 100 && model.ToubuaohanFileSize == 0; i++) Thread.Sleep(50);
+            PlatformStandIn.Wait(detail);
+            Assert.True(menus[0].Items.Single(m => m.Path == "BidOpenInfoView").Visible);
+            Assert.True(menus[0].Items.Single(m => m.Path == "OutlineView").Visible);
+            Assert.Equal("生成加密标书", menus[1].Items[0].Name);
+            Assert.Equal("示例道路改造工程施工一标段", baseInfo.标段名称);
+            Assert.Contains("标段名称", changed);
             Assert.Equal("示例道路改造工程", model.项目信息.项目名称);
             Assert.Equal(1, model.项目信息.NeedEncrypt);
             Assert.Equal("示例道路改造工程施工一标段", model.标段信息.标段名称);

@@ -106,9 +106,11 @@ namespace Tests
 
             model.评审项目.Add(new 评审项目 { 评分项 = "商务", 评分子项 = "业绩" });
             model.开标信息.Add(new 开标信息 { 名称 = "投标报价" });
+            model.项目信息.NeedEncrypt = 1;
             solution.updateMenus(config.Menus);
             Assert.True(outline.Visible);
-            Assert.False(chants.Visible);
+            Assert.True(chants.Visible);
+            Assert.Equal("生成加密标书", encryption.Name);
         }
 
         [Fact]
@@ -128,6 +130,17 @@ namespace Tests
             import.RefreshError();
             Assert.False(import.HasError);
             Assert.Equal(2, raised);
+
+            // The mark a binding shows follows a step corrected while shown, once the user leaves it.
+            var chants = config.Menus[0].Items.Single(m => m.Path == "BidOpenInfoView");
+            model.开标信息.Add(new 开标信息 { 名称 = "投标报价", 数据类型 = "数字" });
+            bool? shown = null;
+            chants.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(ItemMenu.HasError)) shown = chants.HasError; };
+            chants.IsSelected = true;
+            Assert.True(shown);
+            model.开标信息[0].显示内容 = "100";
+            chants.IsSelected = false;
+            Assert.False(shown);
         }
 
         [Fact]

@@ -132,7 +132,7 @@ namespace BidderRegion.TalvoRia
                 try
                 {
                     await api.GetSectionDetail(id);
-                    var gconfig=_containerProvider.Resolve<GConfig>();
+                    _ea.GetEvent<DataEvent>().Publish("data://GetSectionDetailSucessed");
                 }
                 catch (Exception)
                 {

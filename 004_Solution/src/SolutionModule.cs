@@ -117,23 +117,29 @@ namespace Solution
                     outlineViewMenu.Visible = true;
                 }
             }
-            // The caption is only changed when NeedEncrypt is 0; nothing here restores the old
-            // caption when encryption is needed.
+            // The caption follows NeedEncrypt both ways.
             if (BidderEncryptionViewMenu != null)
             {
                 if (data.项目信息.NeedEncrypt == 0)
                 {
                     BidderEncryptionViewMenu.Name = "生成标书";
                 }
+                else
+                {
+                    BidderEncryptionViewMenu.Name = "生成加密标书";
+                }
             }
 
-            // Unlike the outline menu, this one is hidden when the list is empty but never made
-            // visible again here.
+            // Like the outline menu, this one is shown only while there is at least one 唱标 field.
             if (BidOpenInfoViewMenu != null)
             {
                 if (data.开标信息.Count == 0)
                 {
                     BidOpenInfoViewMenu.Visible = false;
+                }
+                else
+                {
+                    BidOpenInfoViewMenu.Visible = true;
                 }
             }
         }
@@ -358,6 +364,12 @@ namespace Solution
         private async void DataEventReceived(string obj)
         {
             string url = obj;
+            if (UrlUtil.IsUrlMatching(url, "data://", "GetSectionDetailSucessed"))
+            {
+                // The section detail has filled the model: the step menus follow it.
+                GConfig config = _containerProvider.Resolve<GConfig>();
+                DispatcherUtil.OnUi(() => updateMenus(config.Menus));
+            }
             if (UrlUtil.IsUrlMatching(url, "data://", "CreateSln"))
             {
                 var dict = UrlUtil.ParseQueryString(url);

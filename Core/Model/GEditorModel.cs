@@ -45,12 +45,12 @@ namespace Core.Model
         /// <summary>Menu paths whose views have been shown, saved with the project.</summary>
         public Dictionary<string, NavLoaded> NavLoaded { get; set; } = new Dictionary<string, NavLoaded>();
 
-        /// <summary>Copies this model's data into target, which keeps its own collections' identity.</summary>
+        /// <summary>Copies this model's data into target, which keeps its own objects' and collections' identity.</summary>
         public void CopyTo(GEditorModel target)
         {
-            target.项目信息 = 项目信息;
-            target.标段信息 = 标段信息;
-            target.投标单位信息 = 投标单位信息;
+            Fill(target.项目信息, 项目信息);
+            Fill(target.标段信息, 标段信息);
+            Fill(target.投标单位信息, 投标单位信息);
             Refill(target.开标信息, 开标信息);
             Refill(target.文件组成, 文件组成);
             Refill(target.评审项目, 评审项目);
@@ -60,6 +60,8 @@ namespace Core.Model
             target.NavLoaded.Clear();
             foreach (var kv in NavLoaded) target.NavLoaded[kv.Key] = kv.Value;
         }
+
+        static void Fill(object target, object source) => JsonConvert.PopulateObject(JsonConvert.SerializeObject(source), target);
 
         static void Refill<T>(ICollection<T> target, IEnumerable<T> source)
         {

@@ -189,13 +189,7 @@ namespace Core.Services
             if (view != null) region.Add(view);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        static void OnUi(Action action)
-        {
-            var dispatcher = Application.Current?.Dispatcher;
-            if (dispatcher == null || dispatcher.CheckAccess()) action();
-            else dispatcher.Invoke(action);
-        }
+        static void OnUi(Action action) => DispatcherUtil.OnUi(action);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void WaitKeepingUi(Task task)

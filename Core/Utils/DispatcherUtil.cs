@@ -19,6 +19,21 @@ namespace Core.Utils
             if (ms > 0) Thread.Sleep(ms);
         }
 
+        /// <summary>Runs action on the UI thread where there is one, else on this thread.</summary>
+        public static void OnUi(Action action)
+        {
+            if (WpfPresent) InvokeOnUi(action);
+            else action();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void InvokeOnUi(Action action)
+        {
+            var dispatcher = Application.Current?.Dispatcher;
+            if (dispatcher == null || dispatcher.CheckAccess()) action();
+            else dispatcher.Invoke(action);
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         static bool PumpWhileWaiting(int ms)
         {

@@ -62,7 +62,9 @@ namespace Core.UI.Nav
             get => _isSelected;
             set
             {
-                if (!Set(ref _isSelected, value) || !value || string.IsNullOrEmpty(Path)) return;
+                if (!Set(ref _isSelected, value)) return;
+                RefreshError();
+                if (!value || string.IsNullOrEmpty(Path)) return;
                 var source = string.IsNullOrEmpty(Query) ? Path : Path + "?" + Query;
                 _containerProvider.Resolve<IRegionManager>().RequestNavigate("ContentRegion", source);
                 Loaded = true;
