@@ -116,9 +116,10 @@ namespace Tests
             var (c, model, sln, vm, type) = Import();
             var a = new 文件组成 { 投标文件组成内容 = "投标函", 文件名称 = "A.PDF", 文件路径 = "A.PDF", 导入状态 = "已导入", 签章状态 = "已签章", 签章数量 = 1, FileSize = 9, ImportIsEnable = false };
             var b = new 文件组成 { 投标文件组成内容 = "商务标", 文件名称 = "B.PDF", 文件路径 = "B.PDF", 导入状态 = "已导入" };
-            a.PageSetDictionary[3] = new List<string> { "业绩" };
-            b.PageSetDictionary[2] = new List<string> { "业绩", "资质" };
-            b.PageSetDictionary[7] = new List<string> { "业绩" };
+            // Keyed as SettingOutlineViewModel.DoSetBookMark stores them.
+            a.PageSetDictionary[3] = new List<string> { "商务_业绩" };
+            b.PageSetDictionary[2] = new List<string> { "商务_业绩", "商务_资质" };
+            b.PageSetDictionary[7] = new List<string> { "商务_业绩" };
             model.文件组成.Add(a);
             model.文件组成.Add(b);
             var performance = new 评审项目 { 评分项 = "商务", 评分子项 = "业绩", 书签设置结果 = "A.PDF[3] B.PDF[7] " };

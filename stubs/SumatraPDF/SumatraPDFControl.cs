@@ -36,12 +36,13 @@ namespace SumatraPDF
             }
         }
 
-        public void LoadFile(string path, int pageCount)
+        /// <summary>Opens path on page; reopening the file shown on the page shown raises no PageChanged.</summary>
+        public void LoadFile(string path, int pageCount, int page = 1)
         {
+            if (path != FilePath) _page = 0;
             FilePath = path;
             PageCount = pageCount;
-            _page = 0;
-            CurrentPage = File.Exists(path) ? 1 : 0;
+            CurrentPage = File.Exists(path) ? page : 0;
         }
 
         public void CloseFile()

@@ -312,7 +312,7 @@ namespace BidderEditor.ViewModels
         }
         /// <summary>
         /// Rebuilds 书签设置结果 for every review item from the page maps of all files. If file A.PDF
-        /// lists the item's 评分子项 on pages 3 and 5, the result gains "A.PDF[3,5] ". Pages of 0 or
+        /// lists the item's "评分项_评分子项" key on pages 3 and 5, the result gains "A.PDF[3,5] ". Pages of 0 or
         /// below are not shown, and a file with no positive pages adds nothing.
         /// </summary>
         private void Clear评分点()
@@ -330,7 +330,7 @@ namespace BidderEditor.ViewModels
                         {
                             foreach (var l in kv.Value)
                             {
-                                if (l.Equals(v.评分子项))
+                                if (l.Equals(v.评分项 + "_" + v.评分子项))
                                 {
                                     listpage.Add(kv.Key);
                                 }

@@ -31,9 +31,9 @@ namespace Core.UI.Pdf
         /// <summary>Opens the file again, staying on the page unless toFirstPage.</summary>
         public void Reload(bool toFirstPage)
         {
-            var page = Page;
-            if (!OpenFile(FilePath)) return;
-            if (!toFirstPage && page <= sumatraPDFControl.PageCount) sumatraPDFControl.CurrentPage = page;
+            if (!File.Exists(FilePath)) return;
+            var count = Itext5Util.PageCount(FilePath);
+            sumatraPDFControl.LoadFile(FilePath, count, toFirstPage || Page < 1 || Page > count ? 1 : Page);
         }
 
         public bool CloseFile()
