@@ -73,17 +73,24 @@ namespace Tests
             WaitFor(() => part.签章状态 == "已签章" && part.签章数量 == 1);
             Assert.True(Itext5Util.IsSignature(PathOf(sln, part)));
 
+            // A save of another row's file marks that row from its file.
+            File.Copy(PathOf(sln, part), PathOf(sln, model.文件组成[1]), true);
             c.Resolve<IEventAggregator>().GetEvent<SecurityEvent>().Publish($"security://PdfSaved?path={PathOf(sln, model.文件组成[1])}");
             Assert.Equal(("已签章", 1), (part.签章状态, part.签章数量));
-            Assert.Equal("未签章", model.文件组成[1].签章状态);
+            Assert.Equal(("已签章", 1), (model.文件组成[1].签章状态, model.文件组成[1].签章数量));
         }
 
         [Fact]
         public void SignAllSignsEveryImportedOpenPart()
         {
-            var (_, model, sln, browser, _) = Setup();
-            browser.SignAll();
-            WaitFor(() => Itext5Util.IsSignature(PathOf(sln, model.文件组成[0])) && Itext5Util.IsSignature(PathOf(sln, model.文件组成[1])));
+            var (_, model, sln, _, vm) = Setup();
+            var open = model.文件组成.Take(2).ToList();
+            var unsigned = open.Select(p => File.ReadAllBytes(PathOf(sln, p))).ToList();
+            vm.SelectedItem = open[0];
+            vm.OpenFile(PathOf(sln, open[0]));
+            vm.BatchSignCommond.Execute(null);
+            WaitFor(() => open.All(p => p.签章状态 == "已签章" && p.签章数量 == 1));
+            for (var i = 0; i < 2; i++) Assert.Equal(unsigned[i], File.ReadAllBytes(PathOf(sln, open[i]) + "bak"));
             Assert.False(Itext5Util.IsSignature(PathOf(sln, model.文件组成[2])));
         }
 

@@ -48,8 +48,8 @@ namespace BidderEditor.ViewModels
         private void SecurityEventReceived(string obj)
         {
             var parameters = UrlUtil.ParseQueryString(obj);
-            // Only a "PdfSaved" notification for the currently selected file updates the status.
-            // Saves of other paths are ignored.
+            // A "PdfSaved" notification updates the status of the row whose file was saved: the
+            // selected row from the browser, another row (批量签章) from its file's signatures.
             if (UrlUtil.IsUrlMatching(obj, "security://", "PdfSaved"))
             {
                 string filepath = Path.Combine(_slnService.CurrentSln.WorkDir, SelectedItem?.文件路径 ?? "");
@@ -61,6 +61,17 @@ namespace BidderEditor.ViewModels
                     SelectedItem.签章状态 = Browser.HasSign() ? "已签章" : "未签章";
                     SelectedItem.签章数量 = Browser.SignCount();
                     this._slnService.Success(() =>  { }, $"签章文件已成功保存！当前印章数量：{Browser.SignCount()} 个","系统提示");
+                }
+                else
+                {
+                    foreach (var item in _containerProvider.Resolve<GEditorModel>().文件组成)
+                    {
+                        if (Path.Combine(_slnService.CurrentSln.WorkDir, item.文件路径 ?? "").Equals(targetPath))
+                        {
+                            item.签章状态 = Itext5Util.IsSignature(targetPath) ? "已签章" : "未签章";
+                            item.签章数量 = Itext5Util.SignatureCount(targetPath);
+                        }
+                    }
                 }
             }
         }

@@ -157,9 +157,20 @@ namespace Security.Selbero
             {
                 _receiver = this;
                 if (_listener != null) return;
-                _listener = new HttpListener();
-                _listener.Prefixes.Add(CallbackUrl);
-                _listener.Start();
+                var listener = new HttpListener();
+                listener.Prefixes.Add(CallbackUrl);
+                try
+                {
+                    listener.Start();
+                }
+                catch (HttpListenerException ex)
+                {
+                    // Kept only once it listens, so a later request tries again.
+                    Log.Error("签章回调监听失败", ex);
+                    _containerProvider.Resolve<SlnService>().Warning(() => { }, $"签章回调地址 {CallbackUrl} 已被占用，签章后的文件无法取回，请关闭占用它的程序后重试。", "系统提示");
+                    return;
+                }
+                _listener = listener;
             }
             Task.Run(async () =>
             {
@@ -193,6 +204,8 @@ namespace Security.Selbero
                 var signed = Path.Combine(savePath, document.SignatureFileName);
                 if (!File.Exists(signed)) signed += ".pdf";
                 if (!File.Exists(signed)) continue;
+                // An unsigned file is kept as its bak, which setting a bookmark restores; a signed one keeps the bak it has.
+                if (!Itext5Util.IsSignature(original)) FileUtil.FileCopy(original, original + "bak", 10);
                 FileUtil.FileCopy(signed, original, 10);
                 if (DispatcherUtil.WpfPresent && _view != null && original == _currentFile) Show(original);
                 ea.GetEvent<SecurityEvent>().Publish($"security://PdfSaved?path={original}");
