@@ -102,13 +102,13 @@ namespace Core.Services
         {
             BigContentFixAirspace = fixAirspace;
             ShowBigContent = true;
-            if (WpfPresent) OnUi(() => Show("BigContentRegion", view));
+            if (WpfPresent) DispatcherUtil.OnUi(() => Show("BigContentRegion", view));
         }
 
         public void CloseFullWindow()
         {
             ShowBigContent = false;
-            if (WpfPresent) OnUi(() => Show("BigContentRegion", null));
+            if (WpfPresent) DispatcherUtil.OnUi(() => Show("BigContentRegion", null));
         }
 
         /// <summary>Runs action off the UI thread behind the busy mark and returns when it has finished.</summary>
@@ -159,7 +159,7 @@ namespace Core.Services
         [MethodImpl(MethodImplOptions.NoInlining)]
         void ShowInDialog(object view)
         {
-            OnUi(() =>
+            DispatcherUtil.OnUi(() =>
             {
                 Show("DialogRegion", view);
                 if (_dialogFrame != null) return;
@@ -172,7 +172,7 @@ namespace Core.Services
         [MethodImpl(MethodImplOptions.NoInlining)]
         void EndDialog()
         {
-            OnUi(() =>
+            DispatcherUtil.OnUi(() =>
             {
                 Show("DialogRegion", null);
                 if (_dialogFrame is DispatcherFrame frame) frame.Continue = false;
@@ -188,8 +188,6 @@ namespace Core.Services
             region.RemoveAll();
             if (view != null) region.Add(view);
         }
-
-        static void OnUi(Action action) => DispatcherUtil.OnUi(action);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void WaitKeepingUi(Task task)
