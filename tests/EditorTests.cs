@@ -179,13 +179,19 @@ namespace Tests
             model.开标信息[1].数据类型 = "数字";
             model.开标信息[0].显示内容 = "100";
             model.评审项目[0].评分子项 = "旧业绩";
+            model.文件组成.Add(new 文件组成 { ID = "gone-part", 投标文件组成内容 = "附件" });
+            model.开标信息.Add(new 开标信息 { ID = "gone-field", 名称 = "工期", 数据类型 = "数字" });
+            model.评审项目.Add(new 评审项目 { ItemId = "gone-item", 评分项 = "信誉", 评分子项 = "获奖" });
 
             var vm = c.Resolve<UpdateInfoViewModel>();
             vm.GetBidSectionDetail().Wait();
             Assert.Equal(new[] { "无更新", "无更新", "有更新", "无更新" }, vm.ProjectInfoDiffs.Select(d => d.ChangedState));
-            Assert.Equal(new[] { "无更新", "有更新", "无更新" }, vm.BiddingDocDiffs.Select(d => d.ChangedState));
-            Assert.Equal(new[] { "无更新", "有更新" }, vm.ChantDiffs.Select(d => d.ChangedState));
-            Assert.Equal(new[] { "有更新", "无更新", "无更新" }, vm.ReviewItemDiffs.Select(d => d.ChangedState));
+            Assert.Equal(new[] { "无更新", "有更新", "无更新", "有更新" }, vm.BiddingDocDiffs.Select(d => d.ChangedState));
+            Assert.Equal(new[] { "无更新", "有更新", "有更新" }, vm.ChantDiffs.Select(d => d.ChangedState));
+            Assert.Equal(new[] { "有更新", "无更新", "无更新", "有更新" }, vm.ReviewItemDiffs.Select(d => d.ChangedState));
+            Assert.Equal(("gone-part", "附件", null), (vm.BiddingDocDiffs[3].fileId, vm.BiddingDocDiffs[3].OldName, vm.BiddingDocDiffs[3].Src));
+            Assert.Equal(("gone-field", "工期", null), (vm.ChantDiffs[2].fileId, vm.ChantDiffs[2].OldName, vm.ChantDiffs[2].Src));
+            Assert.Equal(("gone-item", "信誉", "获奖", null), (vm.ReviewItemDiffs[3].fileId, vm.ReviewItemDiffs[3].OldName, vm.ReviewItemDiffs[3].OldSubName, vm.ReviewItemDiffs[3].Src));
             Assert.True(model.DataNeedUpdate);
 
             vm.UpdateCommand.Execute(null);
@@ -195,6 +201,8 @@ namespace Tests
             Assert.Equal("已导入", model.文件组成[0].导入状态);
             Assert.Equal(("文本", "100"), (model.开标信息[1].数据类型, model.开标信息[0].显示内容));
             Assert.Equal("类似业绩", model.评审项目[0].评分子项);
+            Assert.DoesNotContain(model.开标信息, x => x.ID == "gone-field");
+            Assert.DoesNotContain(model.评审项目, x => x.ItemId == "gone-item");
         }
     }
 }

@@ -60,18 +60,24 @@ namespace BidderEditor.ViewModels
                 var old = _gmodel.文件组成.FirstOrDefault(x => x.ID == f.ID);
                 BiddingDocDiffs.Add(new BiddingDocMetaDiff { fileId = f.ID, Name = f.投标文件组成内容, OldName = old?.投标文件组成内容, NewFileType = f.类型, OldFileType = old?.类型, Src = f });
             }
+            foreach (var old in _gmodel.文件组成.Where(x => latest.文件组成.All(f => f.ID != x.ID)))
+                BiddingDocDiffs.Add(new BiddingDocMetaDiff { fileId = old.ID, OldName = old.投标文件组成内容, OldFileType = old.类型 });
             ChantDiffs.Clear();
             foreach (var c in latest.开标信息)
             {
                 var old = _gmodel.开标信息.FirstOrDefault(x => x.ID == c.ID);
                 ChantDiffs.Add(new ChantMetaDiff { fileId = c.ID, Name = c.名称, OldName = old?.名称, NewDataType = c.数据类型, OldDataType = old?.数据类型, Src = c });
             }
+            foreach (var old in _gmodel.开标信息.Where(x => latest.开标信息.All(c => c.ID != x.ID)))
+                ChantDiffs.Add(new ChantMetaDiff { fileId = old.ID, OldName = old.名称, OldDataType = old.数据类型 });
             ReviewItemDiffs.Clear();
             foreach (var r in latest.评审项目)
             {
                 var old = _gmodel.评审项目.FirstOrDefault(x => x.ItemId == r.ItemId);
                 ReviewItemDiffs.Add(new ReviewItemMetaDiff { fileId = r.ItemId, Name = r.评分项, NewName = r.评分项, OldName = old?.评分项, NewSubName = r.评分子项, OldSubName = old?.评分子项, Src = r });
             }
+            foreach (var old in _gmodel.评审项目.Where(x => latest.评审项目.All(r => r.ItemId != x.ItemId)))
+                ReviewItemDiffs.Add(new ReviewItemMetaDiff { fileId = old.ItemId, OldName = old.评分项, OldSubName = old.评分子项 });
             _gmodel.DataNeedUpdate = ProjectInfoDiffs.Any(d => d.ChangedState == "有更新") || BiddingDocDiffs.Any(d => d.ChangedState == "有更新")
                 || ChantDiffs.Any(d => d.ChangedState == "有更新") || ReviewItemDiffs.Any(d => d.ChangedState == "有更新");
         }
