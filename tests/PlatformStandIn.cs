@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Core.Events;
@@ -11,7 +12,7 @@ using Prism.Ioc;
 
 namespace Tests
 {
-    /// <summary>Starts stubs/PlatformServer once, on the port the region ini names, with QR codes that expire after 3 s.</summary>
+    /// <summary>Starts stubs/PlatformServer once it answers, on the port the region ini names, with QR codes that expire after 3 s; a failed start is retried by the next caller.</summary>
     static class PlatformStandIn
     {
         public const string Url = "http://127.0.0.1:18080";
@@ -22,14 +23,20 @@ namespace Tests
             if (_process != null) return;
             var dll = Directory.GetFiles(Path.Combine(TestPaths.RepoRoot, "stubs", "PlatformServer", "bin"), "PlatformServer.dll", SearchOption.AllDirectories)
                 .OrderByDescending(File.GetLastWriteTimeUtc).First();
-            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --port 18080 --qr-expire-seconds 3") { UseShellExecute = false, RedirectStandardOutput = true });
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => _process.Kill();
-            using var http = new HttpClient();
-            for (var i = 0; i < 100; i++)
+            var process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --port 18080 --qr-expire-seconds 3") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            var stderr = new StringBuilder();
+            process.ErrorDataReceived += (s, e) => { lock (stderr) stderr.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
+            var deadline = DateTime.UtcNow.AddSeconds(60);
+            while (!process.HasExited && DateTime.UtcNow < deadline)
             {
                 try
                 {
                     http.GetStringAsync(Url + "/api/verifycode").Wait();
+                    _process = process;
+                    AppDomain.CurrentDomain.ProcessExit += (s, e) => process.Kill();
                     return;
                 }
                 catch (AggregateException)
@@ -37,7 +44,10 @@ namespace Tests
                     Thread.Sleep(100);
                 }
             }
-            throw new InvalidOperationException("PlatformServer did not start");
+            var exited = process.HasExited;
+            process.Kill();
+            process.WaitForExit();
+            throw new InvalidOperationException($"PlatformServer did not start: {(exited ? "it exited" : "no answer in 60 s")}, exit code {process.ExitCode}, stderr:\n{stderr}");
         }
 
         /// <summary>The SMS the stand-in sent to phone.</summary>
