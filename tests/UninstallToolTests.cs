@@ -39,17 +39,17 @@ namespace Tests
         }
 
         [Fact]
-        public void StartsTheSealUninstallerAndEndsItAfterThreeSeconds()
+        public void StartsTheSealUninstallerWithItsSwitchesAndWaitsForItToFinish()
         {
             var dir = TestPaths.NewTempDir();
-            var pidFile = Path.Combine(dir, "pid");
-            var registry = MakeEntry(dir, "aip", "AIP电子印章系统", Script(dir, $"echo $$ > {pidFile}\nsleep 30\n"));
+            var done = Path.Combine(dir, "done");
+            var script = Script(Directory.CreateDirectory(Path.Combine(dir, "AIP 印章")).FullName, $"sleep 4\necho \"$1\" > {done}\n");
+            var registry = MakeEntry(dir, "aip", "AIP电子印章系统", $"\"{script}\" /S");
             MakeEntry(dir, "other", "AIP电子印章系统 旧版", "/bin/false");
 
             RunTool(registry);
 
-            var pid = int.Parse(File.ReadAllText(pidFile).Trim());
-            Assert.Throws<ArgumentException>(() => Process.GetProcessById(pid));
+            Assert.Equal("/S", File.ReadAllText(done).Trim());
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
 namespace UninstallTool
@@ -14,9 +15,8 @@ namespace UninstallTool
             const string registryKey =
                 "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
 
-            // Opened with write access, which needs administrator rights; a missing key leaves key
-            // null.
-            var key = Registry.LocalMachine.OpenSubKey(registryKey, true);
+            // Opened read-only, so no administrator rights are needed; a missing key leaves key null.
+            var key = Registry.LocalMachine.OpenSubKey(registryKey, false);
             foreach (var subKeyName in key.GetSubKeyNames())
             {
                 var productName = key.OpenSubKey(subKeyName);
@@ -67,7 +67,7 @@ namespace UninstallTool
             // The 64-bit view is opened explicitly, so this can see entries that the default view
             // in GetUninstallString may not.
             var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64)
-                .OpenSubKey(registryKey, true);
+                .OpenSubKey(registryKey, false);
             foreach (var subKeyName in key.GetSubKeyNames())
             {
                 var productName = key.OpenSubKey(subKeyName);
@@ -117,15 +117,14 @@ namespace UninstallTool
 
                 if (!string.IsNullOrEmpty(uninstallString))
                 {
-                    // The whole uninstall string is passed as the file name, so a string with
-                    // arguments may fail to start.
-                    var process = Process.Start(uninstallString);
+                    // A quoted path, or a path ending in .exe, is the file to start; the switches
+                    // after it are passed as its arguments.
+                    var command = Regex.Match(uninstallString, "^\\s*\"(?<file>[^\"]+)\"\\s*(?<args>.*)$|^\\s*(?<file>.+?\\.exe)\\s+(?<args>.*)$", RegexOptions.IgnoreCase);
+                    var process = command.Success ? Process.Start(command.Groups["file"].Value, command.Groups["args"].Value) : Process.Start(uninstallString);
                     if (process != null)
                     {
-                        //等待3秒 可以根据情况进行调整
-                        process.WaitForExit(3000);
-                        // After the 3-second wait the uninstaller is ended if it is still running,
-                        // whether or not it has finished.
+                        //等待卸载程序运行结束
+                        process.WaitForExit();
                         if (!process.HasExited)
                         {
                             //关闭
