@@ -184,7 +184,7 @@ namespace Tests
         }
 
         [Fact]
-        public void CAShareRefusesAWrongSignatureAndTheQrPollEndsOnScanOrExpiry()
+        public void CAShareRefusesAWrongSignatureTheQrPollEndsOnScanExpiryOrErrorAndTheCertificateLoads()
         {
             PlatformStandIn.EnsureStarted();
             Harness.NewContainer();
@@ -201,6 +201,16 @@ namespace Tests
             Assert.False(poll.IsCompleted);
             Scan(scanned);
             Assert.Equal("03", PlatformStandIn.Wait(poll));
+            var der = client.GetUserEncryptCertAsync(scanned).Result.Data.EncryptionCert;
+            var pem = $"-----BEGIN CERTIFICATE-----\r\n{der}\r\n-----END CERTIFICATE-----\r\n";
+            Assert.Equal(CertUtils.LoadCertificate2(der).Thumbprint, CertUtils.LoadCertificate2(pem)?.Thumbprint);
+            Assert.Equal(CertUtils.LoadCertificate(der).SerialNumber, CertUtils.LoadCertificate(pem)?.SerialNumber);
+            using var rsa = System.Security.Cryptography.RSA.Create(2048);
+            var rsaCert = new System.Security.Cryptography.X509Certificates.CertificateRequest("CN=RSA", rsa, System.Security.Cryptography.HashAlgorithmName.SHA256,
+                System.Security.Cryptography.RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now, DateTimeOffset.Now.AddDays(1));
+            Assert.ThrowsAny<Exception>(() => SM2Utils.EnvelopData(rsaCert, "key"));
+            Assert.Equal("TID_UNKNOWN", client.QueryEncryptQRCodeStatusAsync("no-such-tid", 1).Result.ErrorCode);
+            Assert.Equal("TID_UNKNOWN", client.QueryDecryptQRCodeStatusAsync("no-such-tid", 1).Result.ErrorCode);
 
             var lapsed = client.GenerateMessageDecryptQRCodeAsync("02", "91110000MA01ABCD1X", "hash").Result.Data.Tid;
             Assert.Equal("02", client.QueryDecryptQRCodeStatusAsync(lapsed, 1).Result.Data.ScannedStatus);

@@ -352,8 +352,8 @@ namespace Security.Selbero
         }
         private void RefreshHandler(object sender)
         {
-            QrCode(qrCodeType, param).GetAwaiter();
             ShowRefresh = false;
+            QrCode(qrCodeType, param).GetAwaiter();
         }
         public RelayCommand RefreshCommand
         {

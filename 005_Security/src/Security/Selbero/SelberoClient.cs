@@ -223,9 +223,9 @@ namespace Security.Selbero
             do
             {
                 result = await _client.PostAsync<EncryptQrCodeStatusResponse>(serviceCode, featureCode, biz);
-                // Only "02", "03" and "04" end the poll, or cancel. Any other status polls again.
-                // The last response is what gets returned.
-                if (result == null || result.Data.ScannedStatus.Equals("02") || result.Data.ScannedStatus.Equals("04") || result.Data.ScannedStatus.Equals("03") ||  cancel)
+                // Only "02", "03" and "04" end the poll, or cancel, or an error response without a
+                // status. Any other status polls again. The last response is what gets returned.
+                if (result?.Data?.ScannedStatus == null || result.Data.ScannedStatus.Equals("02") || result.Data.ScannedStatus.Equals("04") || result.Data.ScannedStatus.Equals("03") ||  cancel)
                 {
                     break;
                 }
@@ -275,13 +275,13 @@ namespace Security.Selbero
             {
                 throw new ArgumentException("tid 不能为空", nameof(tid));
             }
-            // Same stop rules as the encrypt poll: "02", "03", "04" or cancel.
+            // Same stop rules as the encrypt poll: "02", "03", "04", cancel or no status.
             var biz = new { tid = tid };
             CaShareHttpClient.ApiResponseWrapper<DecryptQrCodeStatusResponse> result = null;
             do
             {
                 result = await _client.PostAsync<DecryptQrCodeStatusResponse>(serviceCode, featureCode, biz);
-                if (result == null || result.Data.ScannedStatus.Equals("02") || result.Data.ScannedStatus.Equals("04") || result.Data.ScannedStatus.Equals("03") || cancel)
+                if (result?.Data?.ScannedStatus == null || result.Data.ScannedStatus.Equals("02") || result.Data.ScannedStatus.Equals("04") || result.Data.ScannedStatus.Equals("03") || cancel)
                 {
                     break;
                 }

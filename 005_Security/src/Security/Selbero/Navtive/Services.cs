@@ -21,8 +21,8 @@ namespace Security.Selbero.Navtive
                 string protocolName = "CAShareDetectInstallTool";
 
                 // 获取协议关联的应用程序（exe 路径）
-                string executablePath = Registry.ClassesRoot
-                    .OpenSubKey(protocolName + "\\shell\\open\\command", false)
+                using RegistryKey command = Registry.ClassesRoot.OpenSubKey(protocolName + "\\shell\\open\\command", false);
+                string executablePath = command
                     .GetValue("")
                     .ToString()
                     .Replace("\"%1\"", "")
@@ -45,7 +45,7 @@ namespace Security.Selbero.Navtive
         {
             try
             {
-                ClientWebSocket _webSocket = new ClientWebSocket();
+                using ClientWebSocket _webSocket = new ClientWebSocket();
                 CancellationToken _cancellation = new CancellationToken();
                 string _uri = "ws://127.0.0.1:" + 12345;
                

@@ -18,6 +18,8 @@ namespace Security.Selbero.Utils
                 return null;
             }
 
+            // CRLF line ends are read as LF, so a header or footer already present is found.
+            content = content.Replace("\r\n", "\n");
             var builder = new StringBuilder();
 
             // 如果没有文件头，则加上
@@ -49,6 +51,7 @@ namespace Security.Selbero.Utils
 
         public static System.Security.Cryptography.X509Certificates.X509Certificate2 LoadCertificate2(string content)
         {
+            content = content.Replace("\r\n", "\n");
             var builder = new StringBuilder();
 
             // 如果没有文件头，则加上

@@ -101,7 +101,7 @@ namespace Security.Selbero.Utils
             catch (Exception e)
             {
                 Console.Error.WriteLine(e);
-                return string.Empty;
+                throw;
             }
         }
         // 生成 Key 固定 16 字节，IV 16 字节
