@@ -179,6 +179,14 @@ namespace Tests
             Thread.Sleep(500);
             Assert.Equal(3, broken.retryDownloadTime);
             Assert.False(broken.downloaded);
+
+            // A file the platform doesn't serve: its download is tried three times, not forever.
+            var lost = new Core.Model.Reader.ReaderItem { bidderName = "示例建设工程有限公司", bidderLicenseNumber = "none", plaintextFileUrl = PlatformStandIn.Url + "/files/S2026001/none.tar", sectionId = "S2026001" };
+            reader.标段列表.Single(s => s.ID == "S2026001").Items.Add(lost);
+            Publish<DataEvent>(c, "data://GetBidderInfo?sectionId=S2026001");
+            for (var i = 0; i < 200 && lost.retryDownloadTime < 3; i++) Thread.Sleep(50);
+            Thread.Sleep(500);
+            Assert.Equal(3, lost.retryDownloadTime);
         }
 
         static string[] Entries(string tar)

@@ -223,7 +223,7 @@ namespace BidderRegion.TalvoRia
                             readerItem.anonymityBidCode = item.anonymityBidCode;
                             readerItem.plaintextFileUrl = item.plainFileUrl;
                             readerItem.sectionId = dict["sectionId"];
-                            readerItem.sectionName = item.bidderName;
+                            readerItem.sectionName = info.sectionName;
 
                             model.Current.Items.Add(readerItem);
                         }
@@ -317,15 +317,31 @@ namespace BidderRegion.TalvoRia
                         {
                             if (progress != 100)
                             {
-                                Task.Run(() => Downloadfile(workDir, tmpDir, queue, item));
+                                item.retryDownloadTime++;
+                                if (item.retryDownloadTime < 3)
+                                {
+                                    Task.Run(() => Downloadfile(workDir, tmpDir, queue, item));
+                                }
+                                else
+                                {
+                                    WarnCheckFailed(item);
+                                }
                                 return;
                             }
 
                             //解压
-                            TarUtil.unstar(tarPath, unTarPath);
-                            XmlDocument xmlDocument1 = new XmlDocument();
-                            xmlDocument1.Load(Path.Combine(unTarPath, "投标文件.xml"));
-                            var ret = ParsingProInfo(xmlDocument1, item, unTarPath);
+                            var ret = false;
+                            try
+                            {
+                                TarUtil.unstar(tarPath, unTarPath);
+                                XmlDocument xmlDocument1 = new XmlDocument();
+                                xmlDocument1.Load(Path.Combine(unTarPath, "投标文件.xml"));
+                                ret = ParsingProInfo(xmlDocument1, item, unTarPath);
+                            }
+                            catch (Exception ex)
+                            {
+                                Log.Error("解压标书文件失败：" + tarPath, ex);
+                            }
                             if (!ret)
                             {
                                 item.retryDownloadTime++;
