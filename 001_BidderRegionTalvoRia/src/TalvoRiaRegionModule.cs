@@ -400,7 +400,7 @@ namespace BidderRegion.TalvoRia
             }
         }
 
-        /// <summary>A bidder's file failed its check three times: the user is told, and the program ends.</summary>
+        /// <summary>A bidder's file failed its download or its check three times: the user is told, and the program ends.</summary>
         private void WarnCheckFailed(ReaderItem item)
         {
             Application.Current.Dispatcher.Invoke(delegate
