@@ -278,8 +278,8 @@ namespace Solution
         }
 
         /// <summary>
-        /// Every exception is swallowed, so a failed open leaves no error for the user. An empty
-        /// path asks the user to pick a file with a dialog.
+        /// A failed open closes what was half opened and tells the user why. An empty path asks the
+        /// user to pick a file with a dialog.
         /// </summary>
         private void doOpen(string path)
         {
@@ -314,15 +314,19 @@ namespace Solution
 
                 }
             }
-            catch(Exception)
+            catch(Exception ex)
             {
+                Log.Error("打开文件失败", ex);
+                SlnService slnService = _containerProvider.Resolve<SlnService>();
+                slnService.CloseSln();
+                slnService.Warning(() => { }, "打开文件失败：" + ex.Message, "系统提示", "知道了");
             }
         }
 
         /// <summary>
         /// When a project is open, the user must save first. If the save is cancelled, nothing is
-        /// closed or opened. After a save, a file dialog is always shown and the given path is
-        /// ignored.
+        /// closed or opened. After a save, the given path is opened, or a file dialog is shown
+        /// when it is empty.
         /// </summary>
         private void Open(string path)
         {
@@ -341,7 +345,7 @@ namespace Solution
                         // data being closed.
                         region.RemoveAll();
                         slnService.CloseSln();
-                        doOpen(String.Empty);
+                        doOpen(path);
                     }
                 }, "请先保存当前文件，再打开其它投标文件！", "系统提示", "保存");
             }
@@ -376,9 +380,13 @@ namespace Solution
                 SlnService slnService = _containerProvider.Resolve<SlnService>();
                 if (slnService.CurrentSln.IsLoaded)
                 {
-                    // The confirm button is labelled "save", but this branch only closes the
-                    // current project, and its unsaved changes are lost.
+                    // The current project is saved first, as Open does; if the save is cancelled,
+                    // nothing is closed or created.
                     slnService.ConfirmWarning(() => {
+                        if (!SaveAs(String.Empty, true))
+                        {
+                            return;
+                        }
 
                         //执行新建解决方案
                         IRegionManager regionManager = _containerProvider.Resolve<IRegionManager>();
