@@ -151,6 +151,13 @@ namespace Tests
             Assert.Equal(new[] { "商务", "技术" }, outline.评审项.Select(g => g.评分项));
             Assert.Equal(new[] { "1", "2" }, outline.评审项.Select(g => g.ID));
             Assert.Equal(new[] { "业绩", "资质" }, outline.评审项[0].Children.Select(x => x.评分子项));
+            Assert.False(outline.HasError);
+            var placed = model.评审项目[2];
+            placed.specifyPosition = true;
+            placed.书签设置结果 = "未设置";
+            Assert.True(outline.HasError);
+            placed.书签设置结果 = "A.PDF[2] ";
+            Assert.False(outline.HasError);
 
             var pdf = Pdfs.Make(Path.Combine(TestPaths.NewTempDir(), "A.PDF"), 4);
             // As SettingOutlineViewModel sets a page: the page's old points go, the ticked ones are written.

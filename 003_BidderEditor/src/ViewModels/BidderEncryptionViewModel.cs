@@ -504,7 +504,14 @@ namespace BidderEditor.ViewModels
                 {
                     _slnService.Loading(() =>
                     {
-                        genUnEncrypt(_标书Data);
+                        try
+                        {
+                            genUnEncrypt(_标书Data);
+                        }
+                        catch (Exception ex)
+                        {
+                            GenFailed(ex);
+                        }
                         while (Encryptioning)
                         {
                             Thread.Sleep(100);
@@ -526,9 +533,9 @@ namespace BidderEditor.ViewModels
                 || UrlUtil.IsUrlMatching(obj, "security://", "GetEncryptCertFailed"))
             {
                 var _ea = _containerProvider.Resolve<IEventAggregator>();
-                if (_ea.GetEvent<OauthEvent>().Contains(SecurityEventReceived))
+                if (_ea.GetEvent<SecurityEvent>().Contains(SecurityEventReceived))
                 {
-                    _ea.GetEvent<OauthEvent>().Unsubscribe(SecurityEventReceived);
+                    _ea.GetEvent<SecurityEvent>().Unsubscribe(SecurityEventReceived);
                 }
                 
                 Encryptioning = false;
@@ -553,13 +560,27 @@ namespace BidderEditor.ViewModels
                 _标书Data.证书用户类型 = query["UserType"];
                 _标书Data.数字信封 = query["DigitalEnvelope"];
 
-                Encryption1(null);
+                try
+                {
+                    Encryption1(null);
+                }
+                catch (Exception ex)
+                {
+                    GenFailed(ex);
+                }
                 var _ea = _containerProvider.Resolve<IEventAggregator>();
 
                 _ea.GetEvent<SecurityEvent>().Unsubscribe(SecurityEventReceived);
             }
         }
 
+        /// <summary>A generation step failed: the user is told, and a new generation can start.</summary>
+        private void GenFailed(Exception ex)
+        {
+            Log.Error("生成投标文件失败", ex);
+            Encryptioning = false;
+            _slnService.Warning(() => { }, "生成投标文件失败：" + ex.Message, "系统提示", "知道了");
+        }
 
         private void Encryption1(object parameter)
         {
@@ -691,7 +712,7 @@ namespace BidderEditor.ViewModels
         {
             foreach (var item in _标书Data.文件组成)
             {
-                var file = Path.Combine(_slnService.CurrentSln.WorkDir, item.文件路径);
+                var file = Path.Combine(_slnService.CurrentSln.WorkDir, item.文件路径 ?? "");
                 if (File.Exists(file))
                 {
                     FileUtil.FileCopy(file, Path.Combine(_slnService.CurrentSln.WorkDir, "标书", "EFile", item.文件名称));

@@ -142,7 +142,9 @@ namespace BidderEditor.ViewModels
             set
             {
                 if (Equals(投标文件组成, value)) { return; }
+                投标文件组成.ItemPropertyChanged -= 投标文件组成_ItemPropertyChanged;
                 _gmodel.文件组成 = value;
+                投标文件组成.ItemPropertyChanged += 投标文件组成_ItemPropertyChanged;
                 OnPropertyChanged(af.FileSize);
                 OnPropertyChanged(af.AllowFileSize);
                 OnPropertyChanged(af.ImportFileCommand);

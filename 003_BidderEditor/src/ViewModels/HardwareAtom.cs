@@ -207,9 +207,9 @@ namespace BidderEditor.ViewModels
                 ManagementClass mc = new ManagementClass("Win32_PhysicalMemory");
                 foreach (ManagementObject item in mc.GetInstances())
                 {
-                    string mc1 = item.Properties["DeviceLocator"].Value.ToString() + " " +
-                                 item.Properties["Manufacturer"].Value.ToString() + " " +
-                                 item.Properties["PartNumber"].Value.ToString();
+                    string mc1 = item.Properties["DeviceLocator"].Value?.ToString() + " " +
+                                 item.Properties["Manufacturer"].Value?.ToString() + " " +
+                                 item.Properties["PartNumber"].Value?.ToString();
                     mc1 = mc1.Trim();
                     if (!list.Contains(mc1))
                     {
@@ -248,7 +248,7 @@ namespace BidderEditor.ViewModels
                 ManagementClass mc = new ManagementClass("Win32_PhysicalMemory");
                 foreach (ManagementObject item in mc.GetInstances())
                 {
-                    string mc1 = item.Properties["SerialNumber"].Value.ToString();
+                    string mc1 = item.Properties["SerialNumber"].Value?.ToString() ?? "";
                     mc1 = mc1.Trim();
                     if (!list.Contains(mc1))
                     {
@@ -312,7 +312,7 @@ namespace BidderEditor.ViewModels
                 foreach (ManagementObject inf in mc.GetInstances())
                 {
                     string pnPDeviceID = inf["PNPDeviceID"]?.ToString().ToUpper();
-                    if (string.IsNullOrEmpty(pnPDeviceID) || !pnPDeviceID.Contains("PCI"))
+                    if (string.IsNullOrEmpty(pnPDeviceID) || !pnPDeviceID.Contains("PCI") || (onlyEnabled && !Equals(inf["NetEnabled"], true)))
                     {
                         continue;
                     }
@@ -362,7 +362,7 @@ namespace BidderEditor.ViewModels
                 foreach (ManagementObject inf in mc.GetInstances())
                 {
                     string fullDeviceID = inf["PNPDeviceID"]?.ToString().ToUpper();
-                    if (string.IsNullOrEmpty(fullDeviceID) || !fullDeviceID.Contains("PCI"))
+                    if (string.IsNullOrEmpty(fullDeviceID) || !fullDeviceID.Contains("PCI") || (onlyEnabled && !Equals(inf["NetEnabled"], true)))
                     {
                         continue;
                     }
@@ -411,7 +411,7 @@ namespace BidderEditor.ViewModels
 
                 foreach (NetworkInterface inf in NetworkInterface.GetAllNetworkInterfaces())
                 {
-                    if (inf.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
+                    if (inf.NetworkInterfaceType == NetworkInterfaceType.Ethernet || inf.NetworkInterfaceType == NetworkInterfaceType.Wireless80211)
                     {
                         PhysicalAddress mac = inf.GetPhysicalAddress();
                         if (!macList.Contains(mac.ToString()))
@@ -740,7 +740,7 @@ namespace BidderEditor.ViewModels
                 int num = list.Count(p => !string.IsNullOrEmpty(p?.Trim()));
                 if (num > 0)
                 {
-                    return string.Join("、", list.Take(3));
+                    return string.Join("、", list.Where(p => !string.IsNullOrEmpty(p?.Trim())).Take(3));
                 }
             }
 

@@ -27,12 +27,14 @@ namespace BidderEditor.ViewModels
             _slnService= containerProvider.Resolve<SlnService>();
             // The tree is rebuilt from the model whenever the model's review-item list changes.
             g评审项.CollectionChanged += G评审项_CollectionChanged;
-            评审项.ItemPropertyChanged += 评审项_ItemPropertyChanged;
+            // Bookmarks are set on the model's items, the tree's children; Init replaces the tree
+            // but keeps the model's list, so the handler stays on the list.
+            g评审项.ItemPropertyChanged += 评审项_ItemPropertyChanged;
             文件组成.ItemPropertyChanged += 文件组成_ItemPropertyChanged;
             
 
             HasError = false;
-            foreach (var v in 评审项)
+            foreach (var v in g评审项)
             {
                 // Flags an error for an item with specifyPosition true whose bookmark result is
                 // empty or "未设置".
@@ -55,7 +57,7 @@ namespace BidderEditor.ViewModels
             if (e.PropertyName.Equals("书签设置结果"))
             {
                 HasError = false;
-                foreach (var v in 评审项)
+                foreach (var v in g评审项)
                 {
                     HasError |= ((string.IsNullOrEmpty(v.书签设置结果) || v.书签设置结果.Equals("未设置")) && v.specifyPosition==true);
                 }

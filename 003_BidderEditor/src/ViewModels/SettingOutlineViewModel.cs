@@ -254,6 +254,7 @@ namespace BidderEditor.ViewModels
             catch (Exception ex)
             {
                 Log.Error("分点设置异常：", ex);
+                this._slnService.Warning(() => { }, "当前页评分点设置失败：" + ex.Message, "系统提示");
             }
 
         }
@@ -274,24 +275,22 @@ namespace BidderEditor.ViewModels
             try
             {
                 // Setting bookmarks on a signed file first restores the unsigned copy kept at path
-                // + "bak" and resets the seal status and count. The restore happens only if the
+                // + "bak", then resets the seal status and count. The restore happens only if the
                 // user confirms the warning.
                 if(SelectItem.签章状态.Equals("已签章"))
                 {
                     this._slnService.ConfirmWarning(() =>
                     {
-                        SelectItem.签章状态 = "未签章";
-                        SelectItem.签章数量 = 0;
                         string filepath2 = Path.Combine(_slnService.CurrentSln.WorkDir, SelectItem.文件路径);
                         if (File.Exists(filepath2))
                         {
-                            // The signed file is deleted before the copy because File.Copy without
-                            // overwrite fails when the target exists. If the "bak" copy is absent,
-                            // the delete has already happened and the copy throws.
-                            File.Delete(filepath2);
-                            File.Copy(filepath2+"bak", filepath2);
+                            // The copy overwrites the signed file; if the "bak" copy is absent it
+                            // throws, and the signed file and its status stay as they were.
+                            File.Copy(filepath2+"bak", filepath2, true);
                             this.Browser.Reload(false);
                         }
+                        SelectItem.签章状态 = "未签章";
+                        SelectItem.签章数量 = 0;
                         DoSetBookMark();
 
                     }, "当前文件已经签章，设置书签的操作，会删除您已签章的信息，在生成标书前，需要您重新对此文件签章", "系统提示");
@@ -378,6 +377,7 @@ namespace BidderEditor.ViewModels
             catch (Exception ex)
             {
                 Log.Error("关闭设置异常：" + ex.Message);
+                _slnService.Warning(() => { }, "书签汇总失败：" + ex.Message, "系统提示");
             }
         }
 

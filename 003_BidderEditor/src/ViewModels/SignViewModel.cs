@@ -220,8 +220,8 @@ namespace BidderEditor.ViewModels
 
         /// <summary>
         /// Closing the picker closes the file in the old browser before raising the browser
-        /// properties. The file is then reopened so that Browser and the button flags reflect the
-        /// newly chosen method.
+        /// properties. The selected file, if any, is then reopened so that Browser and the button
+        /// flags reflect the newly chosen method.
         /// </summary>
         private void SealMethodPickerView_RequestClose(bool arg1, string arg2)
         {
@@ -234,7 +234,10 @@ namespace BidderEditor.ViewModels
             RaiseChanged("NeedExternalBatchSignBtn");
             var _slnService = _containerProvider.Resolve<SlnService>();
 
-            OpenFile(Path.Combine(_slnService.CurrentSln.WorkDir, SelectedItem.文件路径 ?? ""));
+            if (SelectedItem != null)
+            {
+                OpenFile(Path.Combine(_slnService.CurrentSln.WorkDir, SelectedItem.文件路径 ?? ""));
+            }
         }
     }
 }
