@@ -145,6 +145,13 @@ namespace Tests
             Assert.Contains("version", changed);
             Assert.True(c.Resolve<SlnService>().ShowBigContent);
 
+            // The stand-in's installer carries no trusted signature: it is not run.
+            var sln = (TestSlnService)c.Resolve<SlnService>();
+            update.ConfirmCommond.Execute(null);
+            for (var i = 0; i < 200 && !sln.Messages.Contains("安装包签名校验失败，已停止更新"); i++) Thread.Sleep(50);
+            Assert.Contains("安装包签名校验失败，已停止更新", sln.Messages);
+            Assert.False(sln.ShowBigContent);
+
             RegionCofigLocator.Current = new MovedRegion();
             var failed = PlatformStandIn.Next<UpgradeEvent>(c, "update://GetUpdateInfoError");
             Publish<UpgradeEvent>(c, "update://getUpdateInfo?appId=bidder-maker");

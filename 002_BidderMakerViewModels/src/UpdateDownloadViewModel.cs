@@ -114,6 +114,17 @@ namespace BidderMaker.ViewModels
                     return;
                 }
 
+                // Only an installer with a valid, trusted signature is run.
+                if (!WinAPIUtil.IsSignatureTrusted(filePath))
+                {
+                    _slnService.CloseFullWindow();
+                    _slnService.Warning(() =>
+                    {
+
+                    }, "安装包签名校验失败，已停止更新", "系统提示", "知道了");
+                    return;
+                }
+
                 Process.Start(filePath);
                 DispatcherUtil.Delay(1000);
                 Environment.Exit(-1);

@@ -84,6 +84,60 @@ namespace Core.Utils
             }
             return output.Result;
         }
+
+        /// <summary>
+        /// True when file carries a valid Authenticode signature that chains to a trusted root, as
+        /// WinVerifyTrust judges it; false for an unsigned or altered file, and where there is no
+        /// wintrust.dll.
+        /// </summary>
+        public static bool IsSignatureTrusted(string file)
+        {
+            var fileInfo = new WinTrustFileInfo { cbStruct = Marshal.SizeOf<WinTrustFileInfo>(), pcwszFilePath = file };
+            var pFile = Marshal.AllocHGlobal(fileInfo.cbStruct);
+            Marshal.StructureToPtr(fileInfo, pFile, false);
+            try
+            {
+                // No UI, no revocation check, the file choice.
+                var data = new WinTrustData { cbStruct = Marshal.SizeOf<WinTrustData>(), dwUIChoice = 2, dwUnionChoice = 1, pFile = pFile };
+                return WinVerifyTrust(IntPtr.Zero, WintrustActionGenericVerifyV2, ref data) == 0;
+            }
+            catch (DllNotFoundException)
+            {
+                return false;
+            }
+            finally
+            {
+                Marshal.DestroyStructure<WinTrustFileInfo>(pFile);
+                Marshal.FreeHGlobal(pFile);
+            }
+        }
+
+        static readonly Guid WintrustActionGenericVerifyV2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WinTrustData pWVTData);
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        struct WinTrustFileInfo
+        {
+            public int cbStruct;
+            public string pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        struct WinTrustData
+        {
+            public int cbStruct;
+            public IntPtr pPolicyCallbackData, pSIPClientData;
+            public int dwUIChoice, fdwRevocationChecks, dwUnionChoice;
+            public IntPtr pFile;
+            public int dwStateAction;
+            public IntPtr hWVTStateData, pwszURLReference;
+            public int dwProvFlags, dwUIContext;
+            public IntPtr pSignatureSettings;
+        }
     }
 
     public static class Extensions
